@@ -1,0 +1,142 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Security.Permissions;
+
+namespace MBTAPI {
+	public partial class MobiEmgBT {
+        public MobiEmgBT()
+        {
+        }
+
+        /// <summary>
+        /// All imports use StdCall with exact names, so the exported symbols in BGAPI.DLL must
+        /// match these names exactly, with no A/W suffix. Each returns a UInt16 error code.
+        /// </summary>
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode,SetLastError=true,ExactSpelling=true)]
+        public static extern unsafe UInt16 FBT_FileLocalAcqStop(_TBTError* pError);
+
+        [DllImport("BGAPI.DLL", CallingConvention =CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_FileLocalAcqRead(_TBTError* pError, _TBTAcqData* pData);
+
+        [DllImport("BGAPI.DLL", CallingConvention =CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_FileLocalAcqStart(_TBTError* pError, _TBTFileAcqParam* pParam);
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_FileBluetoothAcqStop(_TBTError* pError);
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_FileBluetoothAcqRead(_TBTError* pError, _TBTAcqData* pData);
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_FileBluetoothAcqStart(_TBTError* pError, _TBTFileAcqParam* pParam);
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_AcquisitionStop(_TBTError* pError);
+
+		[DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+		public static extern unsafe UInt16 FBT_AcquisitionRead(_TBTError* pError, _TBTAcqData* pData);
+
+		/// <summary>
+		/// acqParam and acqFile are passed as raw pointers, so the structures must stay pinned or
+		/// be held in unmanaged memory for the length of the call.
+		/// </summary>
+		[DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+		public static extern unsafe UInt16 FBT_AcquisitionStart(_TBTError* pError, _TBTAcqParam* acqParam,
+																			 _TBTAcqFile* acqFile);
+
+		[DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_PeriphSendTopDepart(_TBTError* pError, _TBTPeriphTopDepartParam* pParamTopDepart, _TBTParamComPort* pParamComPort);
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_PeriphConfigModeNA(_TBTError* pError, _TBTPeriphModeNA* pModeNA);
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_PeriphSynchronisation(_TBTError* pError);
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_PeriphGetInfo(_TBTError* pError, _TBTPeriphInfo* periphInfo);
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_PeriphGetParameter(_TBTError* pError, _TBTPeriphParameter* periphParam);
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_ParameterSet(_TBTError* pError, _TBTParamCfg* pParamCfg);
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_ParameterGet(_TBTError* pError, _TBTParamCfg* pParamCfg, _TBTParamIni* pParamIni);
+
+        /// <summary>
+        /// Takes no error buffer; the returned code is the only status.
+        /// </summary>
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern UInt16 FBT_QuitBGIHM();
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_DemonStop(_TBTError* pError);
+
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+        public static extern unsafe UInt16 FBT_DemonStart(_TBTError* pError);
+
+        /// <summary>
+        /// Returns a 32-bit value where any nonzero value means started, unlike the UInt16 error
+        /// codes the other imports return.
+        /// </summary>
+        [DllImport("BGAPI.DLL", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true)]
+    public static extern UInt32 FBT_DemonIsStarted();
+
+    /// <summary>
+    /// Only read here, by IsAcqStarted. This code never sets it, so it stays false unless other
+    /// code changes it.
+    /// </summary>
+    static bool acqStarted = false;
+
+		public static bool IsDemonStarted() {
+			return ((FBT_DemonIsStarted() == 0) ? false : true);
+		}
+
+		/// <summary>
+		/// The native return value is wrapped with the generic "Unknown Error" message, even when
+		/// it is the no-error code.
+		/// </summary>
+		public static MBTAPI.MBTError QuitBGIHM() {
+			UInt16 errorCode = FBT_QuitBGIHM();
+			return new MBTAPI.MBTError(errorCode);
+		}
+
+		/// <summary>
+		/// Bundles the port and acquisition settings into one MBTParamCfg and passes it to the
+		/// single-argument overload.
+		/// </summary>
+		public static MBTAPI.MBTError SetParameters(MBTAPI.MBTComPort comPort, MBTAPI.MBTParamAcq paramAcq) {
+			return SetParameters(new MBTAPI.MBTParamCfg(comPort, paramAcq));
+		}
+
+		public static bool IsAcqStarted() {
+			return acqStarted;
+		}
+
+        /// <summary>
+        /// Has no body, so calling it does nothing.
+        /// </summary>
+        public static void PrepareToRecover() {
+        }
+
+        /// <summary>
+        /// Cached mode starts as undefined, so the first assignment of any other mode always calls
+        /// SetPeriphMode.
+        /// </summary>
+        static MBTAPI.PeriphMode periphMode = MBTAPI.PeriphMode.undefined;
+		public static MBTAPI.PeriphMode Mode{
+			set {
+				// Assigning the mode already cached does not call SetPeriphMode. The cache is read
+				// here but updated only inside SetPeriphMode, if anywhere.
+				if (value != periphMode)
+					SetPeriphMode(value);
+			}
+			get {
+				return periphMode;
+			}
+		}
+	}
+}
