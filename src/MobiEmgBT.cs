@@ -112,6 +112,55 @@ namespace MBTAPI {
 			return SetParameters(new MBTAPI.MBTParamCfg(comPort, paramAcq));
 		}
 
+		/// <summary>
+		/// Copies the configuration into a _TBTParamCfg, the port through MBTComPort's properties,
+		/// and passes it to FBT_ParameterSet. A channel entry still null goes as unused, with gain 0.
+		/// </summary>
+		public static unsafe MBTAPI.MBTError SetParameters(MBTAPI.MBTParamCfg paramCfg) {
+			_TBTParamCfg cfg = new _TBTParamCfg();
+			cfg.comPort.comport = paramCfg.comport.Number;
+			cfg.comPort.nbbit = paramCfg.comport.NbBit;
+			cfg.comPort.parity = (byte)(paramCfg.comport.Parity ? 1 : 0);
+			cfg.comPort.nbstopbit = paramCfg.comport.NbStopBit;
+			cfg.comPort.baudrate = paramCfg.comport.BaudRate;
+			cfg.mode = paramCfg.paramAcq.mode;
+			cfg.nbChannelMaxUsed = paramCfg.paramAcq.nbChannelMaxUsed;
+			cfg.freqAcq = paramCfg.paramAcq.freqAcq;
+			cfg.waitForTopDepart = paramCfg.paramAcq.waitForTopDepart;
+			for (int i = 0; i < 16; ++i) {
+				MBTAPI.MBTParamAcqChannel channel = paramCfg.paramAcq.channels[i];
+				if (channel != null) {
+					cfg.usedByBt[i] = (byte)(channel.usedByBt ? 1 : 0);
+					cfg.usedInFile[i] = (byte)(channel.usedInFile ? 1 : 0);
+					cfg.gain[i] = channel.gain;
+				}
+			}
+			_TBTError error;
+			return ToMBTError(FBT_ParameterSet(&error, &cfg), &error);
+		}
+
+		/// <summary>
+		/// Sends the mode with FBT_PeriphConfigModeNA and, when the DLL takes it, caches it.
+		/// </summary>
+		public static unsafe MBTAPI.MBTError SetPeriphMode(MBTAPI.PeriphMode mode) {
+			_TBTPeriphModeNA modeNA;
+			modeNA.mode = (byte)mode;
+			_TBTError error;
+			MBTAPI.MBTError result = ToMBTError(FBT_PeriphConfigModeNA(&error, &modeNA), &error);
+			if (result.errorCode == MBTAPI.ErrorCode.MBTERROR_NOERROR)
+				periphMode = mode;
+			return result;
+		}
+
+		/// <summary>
+		/// NoError for a zero code, else the code with the ANSI message of the error buffer.
+		/// </summary>
+		static unsafe MBTAPI.MBTError ToMBTError(UInt16 errorCode, _TBTError* pError) {
+			if (errorCode == 0)
+				return MBTAPI.MBTError.NoError();
+			return new MBTAPI.MBTError((MBTAPI.ErrorCode)errorCode, Marshal.PtrToStringAnsi((IntPtr)pError->message));
+		}
+
 		public static bool IsAcqStarted() {
 			return acqStarted;
 		}
