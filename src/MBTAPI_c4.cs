@@ -124,10 +124,19 @@ namespace MBTAPI {
         }
 
         /// <summary>
-        /// Has no body, so nothing is written to the native structure.
+        /// Writes the path at the start of the native structure, in the ANSI encoding that the
+        /// constructor reads, followed by a null byte. A path longer than the buffer is cut so
+        /// that the null still fits.
         /// </summary>
         public unsafe void ToTBTFileAcqParam(_TBTFileAcqParam* fileAcqParam)
         {
+            IntPtr ansi = Marshal.StringToHGlobalAnsi(pathFileName);
+            byte* source = (byte*)ansi;
+            int i;
+            for (i = 0; i < sizeof(_TBTFileAcqParam) - 1 && source[i] != 0; ++i)
+                fileAcqParam->pathFileName[i] = source[i];
+            fileAcqParam->pathFileName[i] = 0;
+            Marshal.FreeHGlobal(ansi);
         }
     }
     public class MBTComPort

@@ -35,4 +35,15 @@ public unsafe class StructTests
         periphParameter.nbChannelToUsed = 7;
         Assert.Equal(7, new MBTPeriphParameter(&periphParameter).nbChannelToUsed);
     }
+
+    [Fact]
+    public void FileAcqPathRoundTripsAndIsCutToTheBuffer()
+    {
+        _TBTFileAcqParam param;
+        new MBTFileAcqStart(new string('a', 300)).ToTBTFileAcqParam(&param);
+        Assert.Equal(new string('a', 259), new MBTFileAcqStart(&param).pathFileName);
+
+        new MBTFileAcqStart("/data/acq-01.bin").ToTBTFileAcqParam(&param);
+        Assert.Equal("/data/acq-01.bin", new MBTFileAcqStart(&param).pathFileName);
+    }
 }
