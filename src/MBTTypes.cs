@@ -114,8 +114,7 @@ namespace MBTAPI {
         /// </summary>
         public unsafe MBTFileAcqStart(_TBTFileAcqParam* fileAcqParam)
         {
-            IntPtr ptr = (IntPtr)fileAcqParam;
-            pathFileName = Marshal.PtrToStringAnsi(ptr);
+            pathFileName = Marshal.PtrToStringAnsi((IntPtr)fileAcqParam);
         }
 
         public MBTFileAcqStart(string pathFileName)
@@ -187,7 +186,7 @@ namespace MBTAPI {
                     String r = "";
                     for (i = 3; i < length; ++i)
                     {
-                        if (value[i] >= 0x0030 && value[i] <= 0x0030 + 9)
+                        if (value[i] >= '0' && value[i] <= '9')
                             r = r + value[i];
                         else
                             break;
@@ -239,8 +238,7 @@ namespace MBTAPI {
         {
             get
             {
-                bool b = (parity == 0) ? false : true;
-                return b;
+                return parity != 0;
             }
             set
             {

@@ -92,7 +92,7 @@ namespace MBTAPI {
     static bool acqStarted = false;
 
 		public static bool IsDemonStarted() {
-			return ((FBT_DemonIsStarted() == 0) ? false : true);
+			return FBT_DemonIsStarted() != 0;
 		}
 
 		/// <summary>
@@ -100,8 +100,7 @@ namespace MBTAPI {
 		/// it is the no-error code.
 		/// </summary>
 		public static MBTAPI.MBTError QuitBGIHM() {
-			UInt16 errorCode = FBT_QuitBGIHM();
-			return new MBTAPI.MBTError(errorCode);
+			return new MBTAPI.MBTError(FBT_QuitBGIHM());
 		}
 
 		/// <summary>
