@@ -308,27 +308,27 @@ namespace MBTAPI {
         public ushort valueMin;
 
         /// <summary>
-        /// Treats the native structure as a single ushort at offset zero, and the reverse method
-        /// writes it back the same way. Both depend on that layout.
+        /// Copies valueMin from the native structure; ToTBTParamIniTimeBeforeDeparture writes it
+        /// back.
         /// </summary>
         public unsafe MBTParamIniTimeBeforeDeparture(_TBTParamIniTimeBeforeDeparture* topDep)
         {
-            this.valueMin = *(ushort*)topDep;
+            this.valueMin = topDep->valueMin;
         }
         public unsafe void ToTBTParamIniTimeBeforeDeparture(_TBTParamIniTimeBeforeDeparture* topDep)
         {
-            *(ushort*)topDep = this.valueMin;
+            topDep->valueMin = this.valueMin;
         }
     }
     public class MBTPeriphParameter
     {
         public Byte nbChannelToUsed;
         /// <summary>
-        /// Reads only the first byte of the native parameter block as the channel count.
+        /// Reads the channel count of the native parameter block.
         /// </summary>
         public unsafe MBTPeriphParameter(_TBTPeriphParameter* periphParameter)
         {
-            nbChannelToUsed = *(byte*)(periphParameter);
+            nbChannelToUsed = periphParameter->nbChannelToUsed;
         }
     }
     public class MBTPeriphTopDepartParam
