@@ -178,7 +178,7 @@ namespace MBTAPI {
 		public static MBTAPI.PeriphMode Mode{
 			set {
 				// Assigning the mode already cached does not call SetPeriphMode. The cache is read
-				// here but updated only inside SetPeriphMode, if anywhere.
+				// here but updated only inside SetPeriphMode.
 				if (value != periphMode)
 					SetPeriphMode(value);
 			}
